@@ -38,12 +38,17 @@ public class ModTests
         return new[] { WanderingHordesPLUS_Config.MinZombies, WanderingHordesPLUS_Config.MaxZombies, WanderingHordesPLUS_Config.MinHours, WanderingHordesPLUS_Config.MaxHours };
     }
 
-    private static AIDirectorGameStagePartySpawner Spawner(ulong _worldTime, string _groupName = "Horde", ulong _duration = 3)
+    private static World Game(ulong _worldTime)
     {
         GameManager.Instance = new GameManager { World = new World { worldTime = _worldTime } };
+        return GameManager.Instance.World;
+    }
+
+    private static AIDirectorGameStagePartySpawner Spawner(ulong _worldTime, string _groupName = "Horde", ulong _duration = 3)
+    {
         var stage = new GameStageDefinition.Stage();
         stage.spawnGroups.Add(new GameStageDefinition.SpawnGroup { groupName = _groupName, interval = 2.5, duration = _duration, spawnCount = 50 });
-        return new AIDirectorGameStagePartySpawner { stage = stage, world = GameManager.Instance.World, numToSpawn = 9, spawnCount = 9, nextStageTime = 77 };
+        return new AIDirectorGameStagePartySpawner { stage = stage, world = Game(_worldTime), numToSpawn = 9, spawnCount = 9, nextStageTime = 77 };
     }
 
     private static ulong NextTime(AIWanderingHordeSpawner.SpawnType _spawnType)
@@ -145,11 +150,11 @@ public class ModTests
     public void HordeFrequencyComesFromTheSettings()
     {
         Init("<WanderingHordesPLUS><MinHours>6</MinHours><MaxHours>6</MaxHours></WanderingHordesPLUS>");
-        Spawner(30000);
+        Game(30000);
 
         Assert.Equal(6000UL, NextTime(AIWanderingHordeSpawner.SpawnType.Walkers));
         Assert.Equal(6000UL, NextTime(AIWanderingHordeSpawner.SpawnType.Bandits));
-        Spawner(166000);
+        Game(166000);
         Assert.Equal(24000UL, NextTime(AIWanderingHordeSpawner.SpawnType.Walkers));
     }
 
