@@ -156,7 +156,7 @@ namespace DrabeRia.WanderingHordesPLUS
                     ___interval = ___spawnGroup.interval;
                     // A zero duration leaves nextStageTime at 0 instead of scheduling a stage end.
                     ___nextStageTime = (___spawnGroup.duration > 0UL)
-                        ? (ulong)___world.worldTime + (___spawnGroup.duration * 1000UL)
+                        ? ___world.worldTime + (___spawnGroup.duration * 1000UL)
                         : 0UL;
                     ___numToSpawn = hordeSize;
                     ___spawnCount = 0;
